@@ -311,11 +311,14 @@ namespace UniversalTranslatorSetup
         void HookDrag(Control c)
         {
             // Buttons, the switch, the close dot and the path field keep their own mouse handling.
-            // Every other control, including labels and the page panels, starts a drag.
+            // Every other control, including labels and the page panels, starts a drag. The
+            // children of a skipped control (the path field's text box) are part of it and skipped too.
             if (!(c is PillButton || c is Switch || c is CloseDot || c is PathField))
+            {
                 c.MouseDown += DragStart;
-            foreach (Control k in c.Controls)
-                HookDrag(k);
+                foreach (Control k in c.Controls)
+                    HookDrag(k);
+            }
         }
 
         void DragStart(object s, MouseEventArgs e)
@@ -468,15 +471,17 @@ namespace UniversalTranslatorSetup
             doneLine1.Text = "Select text, then press Alt+q. Esc closes the pop-up.";
             doneLine2.Text = lines[0] + "   |   Start with Windows: " + (startWithWindows ? "on" : "off");
             // If there are any notes, the success page switches to a warning layout: the notes
-            // fill the enlarged first line and the second line is pushed down and emptied.
+            // fill the enlarged first line and the second line is pushed down below them, above
+            // the buttons, with room to wrap.
             if (lines.Length > 1)
             {
                 doneSub.Text = "Installed, but some steps need a look (details below).";
-                doneLine1.Height = 90;
+                doneLine1.Top = 210;
+                doneLine1.Height = 86;
                 doneLine1.Font = Look.Body(8.5f);
                 doneLine1.Text = string.Join("\n", lines, 1, lines.Length - 1);
-                doneLine2.Top = 320;
-                doneLine2.Text = "";
+                doneLine2.Top = 296;
+                doneLine2.Height = 34;
             }
             btnOpen.Visible = true;
             Show(pDone);
