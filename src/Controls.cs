@@ -19,7 +19,6 @@ namespace UniversalTranslatorSetup
         public PillButton()
         {
             SetStyle(ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer, true);
-            Size = new Size(120, 42);
             Cursor = Cursors.Hand;
         }
 
