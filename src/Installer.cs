@@ -207,12 +207,12 @@ namespace UniversalTranslatorSetup
             Stage = "shortcuts";
             ui.Step("Updating shortcuts...", 80);
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            string startMenu = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
+            string startup = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
             try
             {
                 string[] oldNames = new string[] {
-                    Path.Combine(desktop, "English Translator.lnk"), Path.Combine(startMenu, "English Translator.lnk"),
-                    Path.Combine(desktop, "Universal Translator.lnk"), Path.Combine(startMenu, "Universal Translator.lnk")
+                    Path.Combine(desktop, "English Translator.lnk"), Path.Combine(startup, "English Translator.lnk"),
+                    Path.Combine(desktop, "Universal Translator.lnk"), Path.Combine(startup, "Universal Translator.lnk")
                 };
                 foreach (string o in oldNames) { try { if (File.Exists(o)) File.Delete(o); } catch { } }
             }
@@ -225,10 +225,10 @@ namespace UniversalTranslatorSetup
             try { MakeShortcut(Path.Combine(desktop, "Quick Translate.lnk"), lnkTarget, dest, lnkIcon, style); } catch (Exception ex) { Note("Desktop shortcut", ex); }
             try
             {
-                string as2 = Path.Combine(startMenu, "Quick Translate.lnk");
+                string startupShortcut = Path.Combine(startup, "Quick Translate.lnk");
                 // When startup is turned off, a shortcut left by an earlier install is removed.
-                if (startWithWindows) MakeShortcut(as2, lnkTarget, dest, lnkIcon, style);
-                else if (File.Exists(as2)) File.Delete(as2);
+                if (startWithWindows) MakeShortcut(startupShortcut, lnkTarget, dest, lnkIcon, style);
+                else if (File.Exists(startupShortcut)) File.Delete(startupShortcut);
             }
             catch (Exception ex) { Note("Start with Windows", ex); }
 
