@@ -100,8 +100,8 @@ namespace UniversalTranslatorSetup
 
         void Note(string what, Exception ex)
         {
-            string p = (ex is System.ArgumentException) ? ((System.ArgumentException)ex).ParamName : null;
-            Notes.Add(what + ": " + ex.GetType().Name + (p != null ? " (" + p + ")" : "") + " - " + FirstLine(ex.Message));
+            string paramName = (ex is System.ArgumentException) ? ((System.ArgumentException)ex).ParamName : null;
+            Notes.Add(what + ": " + ex.GetType().Name + (paramName != null ? " (" + paramName + ")" : "") + " - " + FirstLine(ex.Message));
         }
 
         public static string FirstLine(string m) { if (m == null) return ""; int i = m.IndexOfAny(new char[] { '\r', '\n' }); return i > 0 ? m.Substring(0, i) : m; }

@@ -397,22 +397,22 @@ namespace UniversalTranslatorSetup
             Thread t = new Thread(() =>
             {
                 Installer inst = new Installer(this);
-                string summaryProgram = null;
+                string summary = null;
                 string fail = null;
                 try
                 {
-                    summaryProgram = inst.Run(installDir, startWithWindows);
+                    summary = inst.Run(installDir, startWithWindows);
                 }
                 catch (Exception ex)
                 {
                     // Tell them which step broke and what exploded, so a bug report says
                     // more than that the setup could not finish.
-                    string what = (ex is System.ArgumentException) ? ((System.ArgumentException)ex).ParamName : null;
+                    string paramName = (ex is System.ArgumentException) ? ((System.ArgumentException)ex).ParamName : null;
                     // Only the first stack frame is kept, which is the method that threw, so the
                     // message stays short enough for a screenshot.
                     string line = ""; try { string[] sl = (ex.StackTrace ?? "").Split('\n'); if (sl.Length > 0) line = sl[0].Trim(); } catch { }
                     fail = "Step: " + inst.Stage + "\n"
-                         + ex.GetType().Name + (what != null ? " (" + what + ")" : "") + ": " + Installer.FirstLine(ex.Message)
+                         + ex.GetType().Name + (paramName != null ? " (" + paramName + ")" : "") + ": " + Installer.FirstLine(ex.Message)
                          + "\n" + line;
                 }
                 // Whatever happened, move on to the result page; never leave the window stuck.
@@ -421,7 +421,7 @@ namespace UniversalTranslatorSetup
                     // Invoke blocks until the result page is built. If the form is already gone it
                     // throws, and the catch below makes one last attempt.
                     if (fail == null)
-                        Invoke(new MethodInvoker(delegate { FinishOk(summaryProgram); }));
+                        Invoke(new MethodInvoker(delegate { FinishOk(summary); }));
                     else
                         Invoke(new MethodInvoker(delegate { FinishFail(fail); }));
                 }
@@ -457,7 +457,7 @@ namespace UniversalTranslatorSetup
             Thread.Sleep(300);                  // let the bar settle so it reads as a process
         }
 
-        void FinishOk(string program)
+        void FinishOk(string summary)
         {
             installing = false;
             bar.Target = 100;
@@ -467,7 +467,7 @@ namespace UniversalTranslatorSetup
             doneSub.Text = "Quick Translate is running in the tray, bottom right.";
             // The first line is always the "Program: ..." line. Any further lines are Installer
             // notes, for example "Icon: IOException - ...".
-            string[] lines = program.Split('\n');
+            string[] lines = summary.Split('\n');
             doneLine1.Text = "Select text, then press Alt+q. Esc closes the pop-up.";
             doneLine2.Text = lines[0] + "   |   Start with Windows: " + (startWithWindows ? "on" : "off");
             // If there are any notes, the success page switches to a warning layout: the notes
