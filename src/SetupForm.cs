@@ -212,9 +212,8 @@ namespace UniversalTranslatorSetup
             card.Controls.Add(l2);
 
             autoSwitch = new Switch();
-            // The switch sits 16 px from the card's right edge. The 52 is taken as the switch's
-            // width.
-            autoSwitch.Location = new Point(card.Width - 52 - 16, 16);
+            // The switch sits 16 px from the card's right edge.
+            autoSwitch.Location = new Point(card.Width - autoSwitch.Width - 16, 16);
             card.Controls.Add(autoSwitch);
             // Only the click event updates startWithWindows. The field starts true, so it is
             // assumed to match the switch's initial state.
