@@ -451,7 +451,7 @@ namespace UniversalTranslatorSetup
                 }));
             }
             catch { }
-            // This runs on the install thread. Each of the seven steps adds 300 ms, about 2.1 s in
+            // This runs on the install thread. Each of the nine steps adds 300 ms, about 2.7 s in
             // total, on top of the real work.
             Thread.Sleep(300);                  // let the bar settle so it reads as a process
         }
